@@ -34,7 +34,7 @@ namespace StatsMyGameValheim
                 values.Add("p" + p, str);
             }
 
-            var url = "tracker.example";
+            var url = Mod.Url.Value;
 
             // try all failed tries
             var tried = new List<Dictionary<string, string>>();
@@ -44,7 +44,7 @@ namespace StatsMyGameValheim
                 try
                 {
                     var content = new FormUrlEncodedContent(TheValues);
-                    var response = await client.PostAsync("https://" + url + "/api.php", content);
+                    var response = await client.PostAsync(url, content);
                     await response.Content.ReadAsStringAsync();
                     tried.Add(TheValues);
                 } catch (Exception e)
@@ -71,7 +71,7 @@ namespace StatsMyGameValheim
             try
             {
                 var content = new FormUrlEncodedContent(values);
-                var response = await client.PostAsync("https://" + url + "/api.php", content);
+                var response = await client.PostAsync(url, content);
                 await response.Content.ReadAsStringAsync();
             }
             catch (Exception e)
