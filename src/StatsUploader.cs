@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 using System;
@@ -14,6 +15,11 @@ namespace StatsMyGameValheim
         private static List<Dictionary<string, string>> todo = new List<Dictionary<string, string>>();
 
         private static readonly HttpClient client = new HttpClient();
+
+        /// <summary>
+        /// Lets one Send at a time walk and change the queue, so that overlapping sends keep the order.
+        /// </summary>
+        private static readonly SemaphoreSlim gate = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// Fields: "k" is the key, "d" is the UTC timestamp, and the arguments follow as p1, p2,
@@ -35,6 +41,7 @@ namespace StatsMyGameValheim
             }
 
             var url = Mod.Url.Value;
+            await gate.WaitAsync();
 
             // try all failed tries
             var tried = new List<Dictionary<string, string>>();
@@ -45,6 +52,7 @@ namespace StatsMyGameValheim
                 {
                     var content = new FormUrlEncodedContent(TheValues);
                     var response = await client.PostAsync(url, content);
+                    response.EnsureSuccessStatusCode();
                     await response.Content.ReadAsStringAsync();
                     tried.Add(TheValues);
                 } catch (Exception e)
@@ -64,6 +72,7 @@ namespace StatsMyGameValheim
             // keeps the order.
             if (todo.Count > 0)
             {
+                gate.Release();
                 return true;
             }
 
@@ -72,6 +81,7 @@ namespace StatsMyGameValheim
             {
                 var content = new FormUrlEncodedContent(values);
                 var response = await client.PostAsync(url, content);
+                response.EnsureSuccessStatusCode();
                 await response.Content.ReadAsStringAsync();
             }
             catch (Exception e)
@@ -79,6 +89,7 @@ namespace StatsMyGameValheim
                 todo.Add(values);
                 e.ToString();
             }
+            gate.Release();
             return true;
         }
     }

@@ -175,8 +175,9 @@ namespace StatsMyGameValheim.Tests
             Mod.Url.Value = server.Url;
             Assert.Empty(await server.Sent(0));
 
-            await StatsUploader.Send("queued", "third");
-            Assert.Equal(new[] { "first", "second", "third" }, (await server.Sent(3)).Select(post => post["p2"]));
+            // Overlapping sends each post the queue once, in order.
+            await Task.WhenAll(StatsUploader.Send("queued", "third"), StatsUploader.Send("queued", "fourth"));
+            Assert.Equal(new[] { "first", "second", "third", "fourth" }, (await server.Sent(4)).Select(post => post["p2"]));
         }
     }
 }
