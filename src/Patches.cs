@@ -79,7 +79,7 @@ namespace StatsMyGameValheim
         }
 
         [HarmonyPatch(typeof(Character), "Damage")]
-        public class Chracter_Damage_Patch
+        public class Character_Damage_Patch
         {
             public static void Prefix(Character __instance, HitData hit)
             {
@@ -105,16 +105,16 @@ namespace StatsMyGameValheim
         }
 
         [HarmonyPatch(typeof(Character), "OnDeath")]
-        public class Chracter_OnDeath_Patch
+        public class Character_OnDeath_Patch
         {
             public static void Prefix(Character __instance)
             {
-                Debug.Log("Chracter_OnDeath_Patch.Prefix");
+                Debug.Log("Character_OnDeath_Patch.Prefix");
             }
 
             public static void Postfix(Character __instance)
             {
-                Debug.Log("Chracter_OnDeath_Patch.Postfix");
+                Debug.Log("Character_OnDeath_Patch.Postfix");
 
                 // Player deaths are sent by the Player.OnDeath patch, not as kills.
                 if (__instance.IsPlayer())
