@@ -44,17 +44,17 @@ namespace StatsMyGameValheim
             await gate.WaitAsync();
 
             // try all failed tries
-            var tried = new List<Dictionary<string, string>>();
+            var sent = new List<Dictionary<string, string>>();
             // Queued payloads are sent in order, and the first failure stops the loop.
-            foreach (var TheValues in todo)
+            foreach (var queued in todo)
             {
                 try
                 {
-                    var content = new FormUrlEncodedContent(TheValues);
+                    var content = new FormUrlEncodedContent(queued);
                     var response = await client.PostAsync(url, content);
                     response.EnsureSuccessStatusCode();
                     await response.Content.ReadAsStringAsync();
-                    tried.Add(TheValues);
+                    sent.Add(queued);
                 } catch (Exception e)
                 {
                     todo.Add(values);
@@ -64,9 +64,9 @@ namespace StatsMyGameValheim
             }
             // Sent payloads are removed after the loop because the list cannot change while
             // foreach is walking it.
-            foreach (var TheValues in tried)
+            foreach (var queued in sent)
             {
-                todo.Remove(TheValues);
+                todo.Remove(queued);
             }
             // While any older payload is still queued, the current one is not sent directly, which
             // keeps the order.
